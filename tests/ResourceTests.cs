@@ -221,7 +221,7 @@ namespace UIResourceLibCS.Tests
         }
 
         [Fact]
-        public void ImageReaderLoadFromFile_ReadsAnImageDataFile()
+        public void ImageReaderLoadFromFile_ReadsAnImageDataFileThatRemoveAndClearEdit()
         {
             ImageData data = new ImageData();
             data.Add(new RescImage { FileName = "Icon", FileExt = ".png", Img = MakeBitmap(3, 3, Color.Red) });
@@ -235,8 +235,20 @@ namespace UIResourceLibCS.Tests
             AssertPixels(loaded.GetImage("icon"), 3, 3, Color.Red);
             AssertPixels(loaded.GetImage("BAR"), 5, 1, Color.Blue);
             Assert.Null(loaded.GetImage("none"));
-            data.Clear();
+
+            ProbeResc removed = new ProbeResc { FileName = "probe" };
+            ProbeResc kept = new ProbeResc { FileName = "probe" };
+            loaded.Add(removed);
+            loaded.Add(kept);
+            loaded.Remove("Probe");
+            Assert.False(removed.Disposed);
+            loaded.Remove("probe");
+            Assert.True(removed.Disposed);
+            Assert.False(kept.Disposed);
             loaded.Clear();
+            Assert.True(kept.Disposed);
+            Assert.Null(loaded.GetImage("icon"));
+            data.Clear();
         }
 
         [Fact]
