@@ -168,9 +168,9 @@ namespace UIResourceLibCS.Tests
             Assert.Null(res[res.Count]);
             res.Clear();
 
-            ResourceData empty = new ResourceData();
-            empty.Add(new RescImage { FileName = "a", Img = new Bitmap(1, 1) });
-            Assert.Null(empty.GetConfigFileStream());
+            ResourceData imagesOnly = new ResourceData();
+            imagesOnly.Add(new RescImage { FileName = "a", Img = new Bitmap(1, 1) });
+            Assert.Null(imagesOnly.GetConfigFileStream());
         }
 
         [Fact]
