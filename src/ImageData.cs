@@ -148,15 +148,15 @@ namespace UIResourceLibCS{
 
         public ImageData LoadFromFile(string strFileName)
         {
-            Stream fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
-            BinaryFormatter formatter = new BinaryFormatter();
-            // The binder limits the types that deserialization will create.
-            formatter.Binder = new RescSerializationBinder();
-            ImageData res = (ImageData)formatter.Deserialize(fs);
+            using (Stream fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                // The binder limits the types that deserialization will create.
+                formatter.Binder = new RescSerializationBinder();
+                ImageData res = (ImageData)formatter.Deserialize(fs);
 
-            fs.Close();
-
-            return res; 
+                return res; 
+            }
         }
 
         /// <summary>

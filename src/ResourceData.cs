@@ -187,16 +187,16 @@ namespace UIResourceLibCS{
         /// </summary>
         public ResourceData LoadFromFile(string strFileName)
         {
-            Stream fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read);
-            BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Binder = new RescSerializationBinder();
-            // The binder restricts which types the stream may produce. A type outside the list
-            // throws SerializationException.
-            ResourceData res = (ResourceData)formatter.Deserialize(fs);
+            using (Stream fs = new FileStream(strFileName, FileMode.Open, FileAccess.Read))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new RescSerializationBinder();
+                // The binder restricts which types the stream may produce. A type outside the list
+                // throws SerializationException.
+                ResourceData res = (ResourceData)formatter.Deserialize(fs);
 
-            fs.Close();
-
-            return res; 
+                return res; 
+            }
         }
 
         /// <summary>
@@ -205,11 +205,12 @@ namespace UIResourceLibCS{
         public void SaveToFile(string strFileName, ResourceData res )
         {
             // FileMode.Create overwrites an existing file.
-            Stream fs = new FileStream(strFileName, FileMode.Create, FileAccess.Write);
-            BinaryFormatter formatter = new BinaryFormatter();
-            // The binder is only consulted on reading, so none is set for writing.
-            formatter.Serialize(fs, res); 
-            fs.Close();
+            using (Stream fs = new FileStream(strFileName, FileMode.Create, FileAccess.Write))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                // The binder is only consulted on reading, so none is set for writing.
+                formatter.Serialize(fs, res); 
+            }
         }
 
         /// <summary>
