@@ -130,7 +130,8 @@ namespace UIResourceLibCS{
 
         public override void Dispose()
         {
-            m_img.Dispose();
+            if (m_img != null)
+                m_img.Dispose();
             base.Dispose();
         }
 
@@ -162,14 +163,13 @@ namespace UIResourceLibCS{
             m_strData = null;
             try
             { 
-            FileStream fs = new FileStream(strFullName, FileMode.Open, FileAccess.Read, FileShare.None);
             // The text is decoded as GB2312, so settings files in any other encoding come in
             // garbled.
-            StreamReader sr = new StreamReader(fs, Encoding.GetEncoding("GB2312"));
-            m_strData = sr.ReadToEnd();
-
-            sr.Dispose();
-            fs.Dispose();
+            using (FileStream fs = new FileStream(strFullName, FileMode.Open, FileAccess.Read, FileShare.None))
+            using (StreamReader sr = new StreamReader(fs, Encoding.GetEncoding("GB2312")))
+            {
+                m_strData = sr.ReadToEnd();
+            }
             }
             catch(System.Exception)
             {

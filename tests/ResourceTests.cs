@@ -180,14 +180,16 @@ namespace UIResourceLibCS.Tests
             ProbeResc first = new ProbeResc { FileName = "item" };
             ProbeResc second = new ProbeResc { FileName = "item" };
             ProbeResc other = new ProbeResc { FileName = "other" };
+            RescImage blank = new RescImage { FileName = "blank" };
+            res.Add(blank);
             res.Add(first);
             res.Add(second);
             res.Add(other);
 
             res.Remove("ITEM");
-            Assert.Equal(3, res.Count);
+            Assert.Equal(4, res.Count);
             res.Remove("item");
-            Assert.Equal(new RescBase[] { second, other }, Items(res));
+            Assert.Equal(new RescBase[] { blank, second, other }, Items(res));
             Assert.True(first.Disposed);
             Assert.False(second.Disposed);
 
