@@ -164,8 +164,7 @@ namespace UIResourceLibCS{
         /// </summary>
         public void LoadFromStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
-			strName = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
+            string strName = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
             Img = (Image)info.GetValue(strName, typeof(Image));
         }
 

@@ -55,11 +55,10 @@ namespace UIResourceLibCS{
         /// </summary>
         public virtual void SaveToStream(SerializationInfo info, int orderNumber)
         {
-            string strName = "";  
 			// Keys carry the item's index as a prefix so all resources can share one
 			// SerializationInfo. For example, item 2 writes "2FileName" and "2FileExt".
 			// LoadFromStream must build the same keys, or GetString throws.
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "FileName");
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "FileName");
             info.AddValue(strName, m_strFileName);
             strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "FileExt");
             info.AddValue(strName, m_strFileExt);
@@ -69,8 +68,7 @@ namespace UIResourceLibCS{
         /// </summary>
         public virtual void LoadFromStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "FileName");
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "FileName");
             // This must be called with the same orderNumber that was used in SaveToStream for this
             // item.
             m_strFileName = info.GetString(strName);
@@ -107,10 +105,9 @@ namespace UIResourceLibCS{
         /// </summary>
         public override void SaveToStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
 			// The image is stored under "<index>Image", for example "0Image". On load, its runtime
 			// type must be one of those RescSerializationBinder allows.
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
             info.AddValue(strName, m_img);
             // The base name and extension keys are written after the subclass data. The load side
             // reads them in the same order.
@@ -122,8 +119,7 @@ namespace UIResourceLibCS{
         /// </summary>
         public override void LoadFromStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "Image");
             m_img = (Image)info.GetValue(strName, typeof(Image));
             base.LoadFromStream(info, orderNumber);
         }
@@ -185,8 +181,7 @@ namespace UIResourceLibCS{
         /// </summary>
         public override void SaveToStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "ConfigData");
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "ConfigData");
             // m_strData may be null here if the file could not be read. In that case a null value
             // is stored under "<index>ConfigData".
             info.AddValue(strName, m_strData);
@@ -199,8 +194,7 @@ namespace UIResourceLibCS{
         /// </summary>
         public override void LoadFromStream(SerializationInfo info, int orderNumber)
         {
-			string strName = "";  
-			strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "ConfigData"); 
+            string strName = string.Format(CultureInfo.InvariantCulture, "{0}{1}", orderNumber, "ConfigData");
             m_strData = info.GetString(strName);
             base.LoadFromStream(info, orderNumber);
         }
