@@ -153,9 +153,7 @@ namespace UIResourceLibCS{
                 BinaryFormatter formatter = new BinaryFormatter();
                 // The binder limits the types that deserialization will create.
                 formatter.Binder = new RescSerializationBinder();
-                ImageData res = (ImageData)formatter.Deserialize(fs);
-
-                return res; 
+                return (ImageData)formatter.Deserialize(fs);
             }
         }
 

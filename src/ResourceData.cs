@@ -193,9 +193,7 @@ namespace UIResourceLibCS{
                 formatter.Binder = new RescSerializationBinder();
                 // The binder restricts which types the stream may produce. A type outside the list
                 // throws SerializationException.
-                ResourceData res = (ResourceData)formatter.Deserialize(fs);
-
-                return res; 
+                return (ResourceData)formatter.Deserialize(fs);
             }
         }
 
@@ -227,8 +225,7 @@ namespace UIResourceLibCS{
                 node.FileName = Path.GetFileNameWithoutExtension(strFile);
                 node.FileExt = Path.GetExtension(strFile);
                 // Image.FromFile keeps the source file locked while the image is alive.
-                Image img = Image.FromFile(strFile);
-                node.Img = img;
+                node.Img = Image.FromFile(strFile);
 
                 res.Add(node);
             }
