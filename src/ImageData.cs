@@ -38,9 +38,9 @@ namespace UIResourceLibCS{
                 // This is a case-insensitive match on the name without extension. The first match
                 // wins, so a later item with the same name is never returned. strFileName must not
                 // be null.
-                string strA = strFileName.ToLower();
-                string strB = node.FileName.ToLower();
-                if ((node is RescImage) && strA.Equals(strB))
+                string strName = strFileName.ToLower();
+                string strNodeName = node.FileName.ToLower();
+                if ((node is RescImage) && strName.Equals(strNodeName))
                     return ((RescImage)node).Img;
             }
             return null;

@@ -67,9 +67,9 @@ namespace UIResourceLibCS{
             {
                 // This is a case-insensitive comparison on the name without extension. The first
                 // match wins. strFileName must not be null.
-                string strA = strFileName.ToLower();
-                string strB = node.FileName.ToLower();
-                if ((node is RescImage) && strA.Equals(strB))
+                string strName = strFileName.ToLower();
+                string strNodeName = node.FileName.ToLower();
+                if ((node is RescImage) && strName.Equals(strNodeName))
                     return ((RescImage)node).Img;
             }
             return null;
